@@ -1,4 +1,5 @@
 -- Stand-in data: the schema gam as it stands before this upgrade, dropped and made anew.
+SET client_min_messages = warning;
 DROP SCHEMA IF EXISTS gam CASCADE;
 CREATE SCHEMA gam;
 CREATE TABLE gam.AppPermission (RepId INTEGER NOT NULL, AppId BIGINT NOT NULL, AppPrmGUID CHAR(40) NOT NULL,
