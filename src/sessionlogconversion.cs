@@ -83,7 +83,6 @@ namespace Jalnora.Security.API
          while ( (pr_default.getStatus(0) != 101) )
          {
             A1121SesLogDetail = SESSIONLOG2_A1121SesLogDetail[0];
-            n1121SesLogDetail = SESSIONLOG2_n1121SesLogDetail[0];
             A1122SesLogType = SESSIONLOG2_A1122SesLogType[0];
             A1120SesLogDateTime = SESSIONLOG2_A1120SesLogDateTime[0];
             A1114SesLogGuid = SESSIONLOG2_A1114SesLogGuid[0];
@@ -99,8 +98,6 @@ namespace Jalnora.Security.API
             if ( SESSIONLOG2_n1121SesLogDetail[0] )
             {
                AV7SesLogDetail = "";
-               nV7SesLogDetail = false;
-               // The later true value wins; the false before it has no effect.
                nV7SesLogDetail = true;
             }
             else
@@ -152,7 +149,6 @@ namespace Jalnora.Security.API
 
       public override void initialize( )
       {
-         scmdbuf = "";
          SESSIONLOG2_A1121SesLogDetail = new string[] {""} ;
          SESSIONLOG2_n1121SesLogDetail = new bool[] {false} ;
          SESSIONLOG2_A1122SesLogType = new string[] {""} ;
@@ -162,12 +158,12 @@ namespace Jalnora.Security.API
          SESSIONLOG2_A1RepId = new int[1] ;
          A1121SesLogDetail = "";
          A1122SesLogType = "";
-         A1120SesLogDateTime = (DateTime)(DateTime.MinValue);
+         A1120SesLogDateTime = DateTime.MinValue;
          A1114SesLogGuid = "";
          A276SesToken = "";
          AV3SesToken = "";
          AV4SesLogGuid = "";
-         AV5SesLogDateTime = (DateTime)(DateTime.MinValue);
+         AV5SesLogDateTime = DateTime.MinValue;
          AV6SesLogType = "";
          AV7SesLogDetail = "";
          Gx_emsg = "";
@@ -186,9 +182,7 @@ namespace Jalnora.Security.API
       }
 
       private int A1RepId ;
-      private int GIGXA0191 ;
       private int AV2RepId ;
-      private string scmdbuf ;
       private string A1122SesLogType ;
       private string A1114SesLogGuid ;
       private string A276SesToken ;
@@ -198,7 +192,6 @@ namespace Jalnora.Security.API
       private string Gx_emsg ;
       private DateTime A1120SesLogDateTime ;
       private DateTime AV5SesLogDateTime ;
-      private bool n1121SesLogDetail ;
       private bool nV7SesLogDetail ;
       private string A1121SesLogDetail ;
       private string AV7SesLogDetail ;
