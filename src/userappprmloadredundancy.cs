@@ -110,13 +110,9 @@ namespace Jalnora.Security.API
                A286UserGUID = USERAPPPRM2_A286UserGUID[0];
                A1RepId = USERAPPPRM2_A1RepId[0];
                A1005UserAppPrmToken = USERAPPPRM2_A1005UserAppPrmToken[0];
-               O599AppPrmName = A599AppPrmName;
-               O599AppPrmName = A599AppPrmName;
                /* Using cursor USERAPPPRM4 */
                pr_default.execute(2, new Object[] {A1RepId, A131AppId, A596AppPrmGUID});
                A599AppPrmName = USERAPPPRM4_A599AppPrmName[0];
-               O599AppPrmName = A599AppPrmName;
-               A599AppPrmName = O599AppPrmName;
                /* Using cursor USERAPPPRM5 */
                pr_default.execute(3, new Object[] {A599AppPrmName, A1RepId, A286UserGUID, A131AppId, A596AppPrmGUID, A1005UserAppPrmToken});
                // The update is closed at once so each row is written before the next one is
@@ -130,7 +126,6 @@ namespace Jalnora.Security.API
             pr_default.readNext(1);
          }
          pr_default.close(1);
-         pr_default.close(0);
          pr_default.close(0);
          pr_default.close(2);
          cleanup();
@@ -157,7 +152,6 @@ namespace Jalnora.Security.API
       /// </summary>
       public override void initialize( )
       {
-         scmdbuf = "";
          USERAPPPRM3_A1RepId = new int[1] ;
          USERAPPPRM3_A286UserGUID = new string[] {""} ;
          USERAPPPRM3_A131AppId = new long[1] ;
@@ -173,7 +167,6 @@ namespace Jalnora.Security.API
          USERAPPPRM2_A1RepId = new int[1] ;
          USERAPPPRM2_A1005UserAppPrmToken = new string[] {""} ;
          A599AppPrmName = "";
-         O599AppPrmName = "";
          USERAPPPRM4_A599AppPrmName = new string[] {""} ;
          // Slot order here is the cursor number: 0 lock, 1 scan, 2 name lookup, 3 update, matching
          // getCursors.
@@ -197,12 +190,10 @@ namespace Jalnora.Security.API
 
       private int A1RepId ;
       private long A131AppId ;
-      private string scmdbuf ;
       private string A286UserGUID ;
       private string A596AppPrmGUID ;
       private string A1005UserAppPrmToken ;
       private string A599AppPrmName ;
-      private string O599AppPrmName ;
       private IGxDataStore dsGAM ;
       private IGxDataStore dsDefault ;
       private IDataStoreProvider pr_default ;
